@@ -38,7 +38,7 @@ namespace CitizenFX.Core
 
         public void TriggerServerEvent(string eventName, params object[] args)
         {
-            foreach (var script in Host.Server.ToArray())
+            foreach (var script in Host.Server)
             {
                 script.Raise(eventName, Owner, args);
             }
@@ -46,7 +46,7 @@ namespace CitizenFX.Core
 
         public static void TriggerClientEvent(string eventName, params object[] args)
         {
-            foreach (var player in Host.Players.ToArray())
+            foreach (var player in Host.Players)
             {
                 player.TriggerEvent(eventName, args);
             }
@@ -63,7 +63,7 @@ namespace CitizenFX.Core
             }
             Host.Run(Owner, () =>
             {
-                foreach (var handler in entry.ToArray())
+                foreach (var handler in entry)
                 {
                     var rest = new Queue<object>(args);
                     var parameters = handler.Method.GetParameters().Select(p => p.IsDefined(typeof(FromSourceAttribute), false) ? source : rest.Dequeue());

@@ -82,7 +82,7 @@ namespace CitizenFX.Core
 
         public void TriggerEvent(string eventName, params object[] args)
         {
-            foreach (var script in Scripts.ToArray())
+            foreach (var script in Scripts)
             {
                 script.Raise(eventName, null, args);
             }
