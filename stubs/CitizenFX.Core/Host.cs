@@ -98,11 +98,12 @@ namespace CitizenFX.Core
 
         public void Type(string line)
         {
-            var words = line.TrimStart('/').Split(' ');
+            var raw = line.TrimStart('/');
+            var words = raw.Split(' ');
             Delegate command;
             if (Commands.TryGetValue(words[0], out command))
             {
-                Host.Run(this, () => command.DynamicInvoke(int.Parse(Handle), words.Skip(1).ToList<object>(), line.TrimStart('/')));
+                Host.Run(this, () => command.DynamicInvoke(int.Parse(Handle), words.Skip(1).ToList<object>(), raw));
             }
         }
 
