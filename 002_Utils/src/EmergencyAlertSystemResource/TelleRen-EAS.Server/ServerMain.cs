@@ -8,16 +8,18 @@ namespace GarvoTec.Server
     {
         iniconfig config = new iniconfig("TelleRen-EAS", "settings.ini");
 
+        string DesyncKey => config.GetStringValue("settings", "DesyncKey", "111111111111");
+
         [EventHandler("TelleRen-EAS:PlayerSpawned")]
         void PlayerSpawned([FromSource] Player source)
         {
-            source.TriggerEvent("TelleRen-EAS:StartScript", config.GetStringValue("settings", "DesyncKey", "111111111111"));
+            source.TriggerEvent("TelleRen-EAS:StartScript", DesyncKey);
         }
 
         [EventHandler("TelleRen-EAS:DesyncProtector")]
         void DesyncProtector([FromSource] Player source, string key)
         {
-            if (key != config.GetStringValue("settings", "DesyncKey", "111111111111"))
+            if (key != DesyncKey)
             {
                 source.TriggerEvent("TelleRen-EAS:Desync");
             }
