@@ -15,7 +15,7 @@ namespace CitizenFX.Core
         public static string Resources;    // the folder that holds the resource folders
         public static readonly List<Player> Players = new List<Player>();
         internal static readonly List<BaseScript> Server = new List<BaseScript>();
-        internal static readonly HashSet<string> Aces = new HashSet<string>();
+        internal static readonly HashSet<(string, string)> Aces = new HashSet<(string, string)>();    // (player handle, ACE object) pairs
         internal static readonly AsyncLocal<Player> Current = new AsyncLocal<Player>();    // whose script runs, null for the server
 
         public static event Action<Player, string> Shown;
@@ -28,7 +28,7 @@ namespace CitizenFX.Core
             Aces.Clear();
         }
 
-        public static void Grant(string handle, string aceObject) => Aces.Add(handle + " " + aceObject);
+        public static void Grant(string handle, string aceObject) => Aces.Add((handle, aceObject));
 
         public static void Start(BaseScript script) => Server.Add(script);
 

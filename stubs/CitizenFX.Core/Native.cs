@@ -20,7 +20,7 @@ namespace CitizenFX.Core.Native
 
         public static void SetNuiFocus(bool hasFocus, bool hasCursor) => Host.Show(Host.Current.Value, "focus " + hasFocus + " " + hasCursor);
 
-        public static bool IsPlayerAceAllowed(string playerSrc, string aceObject) => Host.Aces.Contains(playerSrc + " " + aceObject);
+        public static bool IsPlayerAceAllowed(string playerSrc, string aceObject) => Host.Aces.Contains((playerSrc, aceObject));
     }
 
     public enum Hash : ulong
