@@ -55,6 +55,8 @@ public class JobTests
         players[1].Type("/EAS");
         Assert.Equal(new[] { "nui {\"action\":\"showform\",\"alertagency\":\"Weather Service,Amber Alert,Silver Alert,Government Alert System\",\"alerttype\":null,\"alerttext\":null}", "focus True True" }, players[0].Seen.TakeLast(2));
         Assert.Equal("chat {\"color\":[255,0,0],\"multiline\":true,\"args\":[\"EAS\",\"You do not have permissions to issue an EAS Alert\"]}", players[1].Seen.Last());
+        players[1].Post("BuildEAS", new Dictionary<string, object> { ["easdata"] = "Weather Service,Tornado,Take cover" });
+        Assert.DoesNotContain(players.SelectMany(p => p.Seen), line => line.Contains("\"alert\""));
     }
 
     [Fact]

@@ -33,8 +33,12 @@ namespace GarvoTec.Server
         }
 
         [EventHandler("TelleRen-EAS:BuildEAS")]
-        void BuildEAS(string agency, string type, string text)
+        void BuildEAS([FromSource] Player source, string agency, string type, string text)
         {
+            if (config.GetBoolValue("settings", "useAcePermissions", true) && !API.IsPlayerAceAllowed(source.Handle, "TelleRen-EAS"))
+            {
+                return;
+            }
             TriggerClientEvent("TelleRen-EAS:BroadcastAlert", agency, type, text);
         }
     }
