@@ -32,7 +32,7 @@ namespace Config.Reader
                         {
                             continue;
                         }
-                        if (!string.IsNullOrEmpty(";") && line.StartsWith(";"))
+                        if (line.StartsWith(";"))
                         {
                             continue;
                         }

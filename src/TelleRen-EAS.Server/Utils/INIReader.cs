@@ -30,7 +30,7 @@ namespace Config.Reader
                     {
                         line = line.Trim();
                         if (line.Length == 0) continue;
-                        if (!string.IsNullOrEmpty(";") && line.StartsWith(";")) continue;
+                        if (line.StartsWith(";")) continue;
 
                         if (line.StartsWith("[") && line.Contains("]"))
                         {
