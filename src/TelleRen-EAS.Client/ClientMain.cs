@@ -38,7 +38,7 @@ namespace GarvoTec.Client
         }
 
         bool isStarted = false;
-        async void StartScript(string prophandle)
+        async void StartScript(string serverKey)
         {
             if(!isStarted)
             {
@@ -48,7 +48,7 @@ namespace GarvoTec.Client
                 {
                     await Delay(1);
                 }
-                if (prophandle != DesyncKey)
+                if (serverKey != DesyncKey)
                 {
                     isStarted = true;
                     Debug.WriteLine("Not started");
