@@ -17,11 +17,11 @@ namespace Config.Reader
         private void Read(string resourceName, string file)
         {
 
-            var handle = LoadResourceFile(resourceName, file);
+            var data = LoadResourceFile(resourceName, file);
 
-            if (handle != null && handle != "")
+            if (data != null && data != "")
             {
-                using (var f = new StringReader(handle))
+                using (var f = new StringReader(data))
                 {
                     string line = null;
                     var currentSection = "";
