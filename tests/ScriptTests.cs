@@ -4,7 +4,7 @@ using GarvoTec.Client;
 using server::GarvoTec.Server;
 using Xunit;
 
-public class JobTests
+public class ScriptTests
 {
     const string Alert = "nui {\"action\":\"alert\",\"alertagency\":\"Weather Service\",\"alerttype\":\"Tornado: warning\",\"alerttext\":\"Take cover, now\"}";
 
